@@ -70,7 +70,7 @@ namespace SFX.Tests {
                 PostExtractCommandArgs = new[] { "-c", "touch '" + marker + "'" }
             }, 1);
 
-            Assert.Contains("SerializationException", stderr);
+            Assert.Contains(typeof(OtherMetaData).FullName + " is not allowed", stderr);
             Assert.False(File.Exists(marker));
         }
 
