@@ -38,7 +38,7 @@ namespace SFX.Tests {
 
             var stderr = PackAndRun(new SelfExtractingArchiveMetaData {
                 DialogTitle = "Setup",
-                DialogText = "Extracting",
+                DialogText = "Extracting {setup}",
                 PostExtractCommand = "/bin/sh",
                 PostExtractCommandArgs = new[] { "record.sh", "one two", "three" }
             }, 0);
@@ -47,7 +47,7 @@ namespace SFX.Tests {
             Assert.StartsWith(Path.GetTempPath(), lines[0]);
             Assert.Equal(new[] { "alpha", "beta", "[one two]", "[three]" }, lines.Skip(1));
             Assert.False(Directory.Exists(lines[0]));
-            Assert.Contains("line 1 Extracting 100 %", stderr);
+            Assert.Contains("line 1 Extracting {setup} 100 %", stderr);
         }
 
         [Fact]

@@ -194,7 +194,7 @@ namespace ZenleZo {
             // down.
             if(percentComplete != progDlg.Progress) {
                 progDlg.Progress = percentComplete;
-                progDlg.FirstLine = String.Format(metaData.DialogText + " {0:##0 %}", percentComplete / 100.0);
+                progDlg.FirstLine = metaData.DialogText + String.Format(" {0:##0 %}", percentComplete / 100.0);
             }
 
             // The dialog is closed once the whole file has been read. The reference is cleared
