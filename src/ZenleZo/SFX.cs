@@ -148,19 +148,25 @@ namespace ZenleZo {
 
         /// <summary>
         /// Format: a 4-byte little-endian Int32 count, then that many bytes. Fewer than four bytes
-        /// left means end of data and returns null. A short body throws, and one Read call must
-        /// return the whole block.
+        /// left means end of data and returns null. A short body throws. Reads repeat until each
+        /// part is complete or the stream ends, as one Read call may return fewer bytes.
         /// </summary>
         private static byte[] ReadData(Stream stream) {
 			
             var intByteCount = new byte[sizeof(int)];
-            if(stream.Read(intByteCount, 0, intByteCount.Length) < intByteCount.Length)
+            int read = 0, count;
+            while(read < intByteCount.Length && (count = stream.Read(intByteCount, read, intByteCount.Length - read)) > 0)
+                read += count;
+            if(read < intByteCount.Length)
                 return null;
 
             var byteCount = BitConverter.ToInt32(intByteCount, 0);
 
             var buffer = new byte[byteCount];
-            if(stream.Read(buffer, 0, buffer.Length) != buffer.Length)
+            read = 0;
+            while(read < buffer.Length && (count = stream.Read(buffer, read, buffer.Length - read)) > 0)
+                read += count;
+            if(read != buffer.Length)
                 throw new InvalidDataException("Data block size mismatch");
 			
             return buffer;
