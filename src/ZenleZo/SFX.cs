@@ -204,12 +204,13 @@ namespace ZenleZo {
             }
 
             // The dialog is closed once the whole file has been read. The reference is cleared
-            // after closing.
+            // after closing, and the handler is detached so later reads do not use it.
             if(percentComplete == 100) {
                 progDlg.Close();
                 progDlg = null;
             }
         }
+                ((Util.ObservableStream)sender).PositionChanged -= fileStream_PositionChanged;
     }
 
 
