@@ -126,15 +126,17 @@ namespace ZenleZo {
             //Important: we changed it because the running process is based in this currentDirectory
             Environment.CurrentDirectory = extractDirectory;
 
-            // Each argument is wrapped in double quotes, e.g. {"a b","c"} becomes "a b" "c". An
-            // argument that itself contains a quote is not escaped.
-            var process = Process.Start(metaData.PostExtractCommand, "\"" + String.Join("\" \"", metaData.PostExtractCommandArgs) + "\"");
-            // Blocks until setup exits, so the finally block in Main does not delete files that
-            // are still in use.
-            process.WaitForExit();
-			
-            //Important: set the original currentDirectory
-            Environment.CurrentDirectory = oldCurrentDirectory;
+            try {
+                // Each argument is wrapped in double quotes, e.g. {"a b","c"} becomes "a b" "c". An
+                // argument that itself contains a quote is not escaped.
+                var process = Process.Start(metaData.PostExtractCommand, "\"" + String.Join("\" \"", metaData.PostExtractCommandArgs) + "\"");
+                // Blocks until setup exits, so the finally block in Main does not delete files that
+                // are still in use.
+                process.WaitForExit();
+            } finally {
+                //Important: set the original currentDirectory
+                Environment.CurrentDirectory = oldCurrentDirectory;
+            }
         }
 
         private static string ReadString(Stream stream) {
@@ -208,9 +210,9 @@ namespace ZenleZo {
             if(percentComplete == 100) {
                 progDlg.Close();
                 progDlg = null;
+                ((Util.ObservableStream)sender).PositionChanged -= fileStream_PositionChanged;
             }
         }
-                ((Util.ObservableStream)sender).PositionChanged -= fileStream_PositionChanged;
     }
 
 
