@@ -150,25 +150,21 @@ namespace ZenleZo {
 
         /// <summary>
         /// Format: a 4-byte little-endian Int32 count, then that many bytes. Fewer than four bytes
-        /// left means end of data and returns null. A short body throws. Reads repeat until each
-        /// part is complete or the stream ends, as one Read call may return fewer bytes.
+        /// left means end of data and returns null. A short body throws. ReadBytes reads on until
+        /// each part is complete or the stream ends, as one Read call may return fewer bytes.
         /// </summary>
         private static byte[] ReadData(Stream stream) {
 			
-            var intByteCount = new byte[sizeof(int)];
-            int read = 0, count;
-            while(read < intByteCount.Length && (count = stream.Read(intByteCount, read, intByteCount.Length - read)) > 0)
-                read += count;
-            if(read < intByteCount.Length)
+            // The reader is left undisposed and keeps the stream open.
+            var reader = new BinaryReader(stream, Encoding.Unicode, true);
+            var intByteCount = reader.ReadBytes(sizeof(int));
+            if(intByteCount.Length < sizeof(int))
                 return null;
 
             var byteCount = BitConverter.ToInt32(intByteCount, 0);
 
-            var buffer = new byte[byteCount];
-            read = 0;
-            while(read < buffer.Length && (count = stream.Read(buffer, read, buffer.Length - read)) > 0)
-                read += count;
-            if(read != buffer.Length)
+            var buffer = reader.ReadBytes(byteCount);
+            if(buffer.Length != byteCount)
                 throw new InvalidDataException("Data block size mismatch");
 			
             return buffer;
