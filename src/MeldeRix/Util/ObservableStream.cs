@@ -31,7 +31,7 @@ namespace MeldeRix.Util {
 
         private readonly Stream baseStream;
         private bool isDisposed;
-        private event EventHandler<StreamPositionEventArgs> PositionChangedAs;
+        private event EventHandler<StreamPositionEventArgs> positionChanged;
 
         public ObservableStream(Stream stream) {
             baseStream = stream;
@@ -43,21 +43,21 @@ namespace MeldeRix.Util {
         /// </summary>
         public event EventHandler<StreamPositionEventArgs> PositionChanged {
             add {
-                var handler = PositionChangedAs;
+                var handler = positionChanged;
                 EventHandler<StreamPositionEventArgs> assumed;
                 do {
                     assumed = handler;
                     var newHandler = (EventHandler<StreamPositionEventArgs>)Delegate.Combine(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref PositionChangedAs, newHandler, assumed);
+                    handler = System.Threading.Interlocked.CompareExchange(ref positionChanged, newHandler, assumed);
                 } while(handler != assumed);
             }
             remove {
-                var handler = PositionChangedAs;
+                var handler = positionChanged;
                 EventHandler<StreamPositionEventArgs> assumed;
                 do {
                     assumed = handler;
                     var newHandler = (EventHandler<StreamPositionEventArgs>)Delegate.Remove(assumed, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref PositionChangedAs, newHandler, assumed);
+                    handler = System.Threading.Interlocked.CompareExchange(ref positionChanged, newHandler, assumed);
                 } while(handler != assumed);
             }
         }
@@ -141,8 +141,8 @@ namespace MeldeRix.Util {
         /// position.
         /// </summary>
         private void OnPositionChanged(long oldPos) {
-            if(CanSeek && PositionChangedAs != null)
-                PositionChangedAs(this, new StreamPositionEventArgs(Position, oldPos));
+            if(CanSeek && positionChanged != null)
+                positionChanged(this, new StreamPositionEventArgs(Position, oldPos));
         }
 
         /// <summary>
