@@ -71,8 +71,7 @@ namespace MeldeRix.Util {
             set {
                 if(!CanSeek)
                     throw new NotSupportedException();
-                // CanSeek is already guaranteed here, so the old position is always read.
-                var oldPos = CanSeek ? Position : 0;
+                var oldPos = Position;
                 baseStream.Position = value;
                 OnPositionChanged(oldPos);
             }
