@@ -175,10 +175,10 @@ namespace ZenleZo {
         /// metadata.
         /// </summary>
         private static bool SeekToMetaData(Util.ObservableStream fileStream) {
-            var intByteCount = new byte[sizeof(long)];
-            fileStream.Seek(-intByteCount.Length, SeekOrigin.End);
-            fileStream.Read(intByteCount, 0, intByteCount.Length);
-            var startOfMetaData = BitConverter.ToInt64(intByteCount, 0);
+            var offsetBytes = new byte[sizeof(long)];
+            fileStream.Seek(-offsetBytes.Length, SeekOrigin.End);
+            fileStream.Read(offsetBytes, 0, offsetBytes.Length);
+            var startOfMetaData = BitConverter.ToInt64(offsetBytes, 0);
 
             if(fileStream.Length > startOfMetaData) {
                 fileStream.Seek(startOfMetaData, SeekOrigin.Begin);
