@@ -53,7 +53,7 @@ namespace MeldeRix.Util {
         }
     }
 
-    internal static class Win32_ {
+    internal static class Win32 {
 
         public enum ShowWindowCommands {
             Show = 5

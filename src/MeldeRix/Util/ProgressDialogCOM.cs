@@ -12,7 +12,7 @@ namespace MeldeRix.Util {
     internal class ProgressDialogCOM {
     }
 
-    internal static class Win32_ {
+    internal static class Win32 {
 
         public enum ShowWindowCommands {
             Show = 5

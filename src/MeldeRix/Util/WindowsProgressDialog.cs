@@ -147,7 +147,7 @@ namespace MeldeRix.Util
 			m_dialog.StartProgressDialog(m_parentHwnd, null, dlgFlags, IntPtr.Zero);
 
 		    ((IOleWindowCOM) m_dialog).GetWindow(out var hWnd);
-		    Win32_.ShowWindow(hWnd, Win32_.ShowWindowCommands.Show);
+		    Win32.ShowWindow(hWnd, Win32.ShowWindowCommands.Show);
         }
 
 
